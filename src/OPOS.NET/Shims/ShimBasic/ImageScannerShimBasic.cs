@@ -1,0 +1,277 @@
+using Microsoft.PointOfService;
+using Microsoft.PointOfService.BasicServiceObjects;
+
+namespace Opos.PointOfService.BasicShimServiceObjects
+{
+    public abstract partial class ImageScannerShimBasic : ImageScannerBasic
+    {
+        protected abstract void DirectIO(int command, ref int data, ref object obj);
+        protected abstract void ResetStatistics(string statistics);
+        protected abstract void RetrieveStatistics(ref string statistics);
+        protected abstract void UpdateStatistics(string statistics);
+
+        #region Override Methods
+
+        /// <summary>
+        /// Compares firmware version.
+        /// </summary>
+        public override sealed CompareFirmwareResult CompareFirmwareVersion(string firmwareFileName)
+        {
+            int result = 0;
+            CompareFirmwareVersion(firmwareFileName, ref result);
+            return (CompareFirmwareResult)result;
+        }
+
+        /// <summary>
+        /// Invokes and retrieves specific information or processing methods.
+        /// </summary>
+        public override sealed DirectIOData DirectIO(int command, int data, object obj)
+        {
+            DirectIO(command, ref data, ref obj);
+            return new DirectIOData(data, obj);
+        }
+
+        /// <summary>
+        /// Resets the value of the specified statistic.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void ResetStatistic(string statistic)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            if (statistic == null)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            ResetStatistics(statistic);
+        }
+
+        /// <summary>
+        /// Resets all statistics.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void ResetStatistics()
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            ResetStatistics("");
+        }
+
+        /// <summary>
+        /// Resets the statistics of the specified categories.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void ResetStatistics(StatisticCategories statistics)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            string categoryString = "";
+            switch (statistics)
+            {
+                case StatisticCategories.All:
+                    categoryString = "";
+                    break;
+                case StatisticCategories.Manufacturer:
+                    categoryString = "M_";
+                    break;
+                case StatisticCategories.Universal:
+                    categoryString = "U_";
+                    break;
+                default:
+                    throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            }
+            ResetStatistics(categoryString);
+        }
+
+        /// <summary>
+        /// Resets the statistics for the specified names.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void ResetStatistics(string[] statistics)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            if (statistics == null || statistics.Length == 0)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            if (System.Array.IndexOf<string>(statistics, null) != -1)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            string statisticString = "";
+            statisticString = string.Join(",", statistics);
+            ResetStatistics(statisticString);
+        }
+
+        /// <summary>
+        /// Retrieves the named statistic.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        public override sealed string RetrieveStatistic(string statistic)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (statistic == null)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            RetrieveStatistics(ref statistic);
+            return statistic;
+        }
+
+        /// <summary>
+        /// Retrieves all statistics.
+        /// </summary>
+        /// <returns>Current value for the requested statistics.</returns>
+        /// <seealso cref="CapStatisticsReporting"/>
+        public override sealed string RetrieveStatistics()
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            string statistic = "";
+            RetrieveStatistics(ref statistic);
+            return statistic;
+        }
+
+        /// <summary>
+        /// Retrieves all statistics for the specified categories.
+        /// </summary>
+        /// <returns>Current value for the requested statistics.</returns>
+        /// <seealso cref="CapStatisticsReporting"/>
+        public override sealed string RetrieveStatistics(StatisticCategories statistics)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            string categoryString = "";
+            switch (statistics)
+            {
+                case StatisticCategories.All:
+                    categoryString = "";
+                    break;
+                case StatisticCategories.Manufacturer:
+                    categoryString = "M_";
+                    break;
+                case StatisticCategories.Universal:
+                    categoryString = "U_";
+                    break;
+                default:
+                    throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            }
+            RetrieveStatistics(ref categoryString);
+            return categoryString;
+        }
+
+        /// <summary>
+        /// Retrieves the statistics for the specified names.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        public override sealed string RetrieveStatistics(string[] statistics)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (statistics == null || statistics.Length == 0)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            if (System.Array.IndexOf<string>(statistics, null) != -1)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            string statisticString = "";
+            statisticString = string.Join(",", statistics);
+            RetrieveStatistics(ref statisticString);
+            return statisticString;
+        }
+
+
+        /// <summary>
+        /// Updates the statistics.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void UpdateStatistic(string name, object value)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            if (name == null || value == null)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            string statistic = name + "=" + value.ToString();
+            UpdateStatistics(statistic);
+        }
+
+        /// <summary>
+        /// Updates the specified statistics with the specified values.
+        /// </summary>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void UpdateStatistics(Statistic[] statistics)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            if (statistics == null || statistics.Length == 0)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            string statisticsString = "";
+            string[] statisticArray = new string[statistics.Length];
+            int i = 0;
+            foreach (Statistic statistic in statistics)
+            {
+                if (statistic == null || statistic.Name == null || statistic.Value == null)
+                    throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+                statisticArray[i++] = statistic.Name + "=" + statistic.Value.ToString();
+            }
+            statisticsString = string.Join(",", statisticArray);
+            UpdateStatistics(statisticsString);
+        }
+
+        /// <summary>
+        /// Updates the statistics.
+        /// </summary>
+        /// <param name="statistics"></param>
+        /// <seealso cref="CapStatisticsReporting"/>
+        /// <seealso cref="CapUpdateStatistics"/>
+        public override sealed void UpdateStatistics(StatisticCategories statistics, object value)
+        {
+            VerifyState(true, true);
+            if (!CapStatisticsReporting)
+                throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
+            if (!CapUpdateStatistics)
+                throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
+            string categoryString = "";
+            switch (statistics)
+            {
+                case StatisticCategories.All:
+                    categoryString = "=";
+                    break;
+                case StatisticCategories.Manufacturer:
+                    categoryString = "M_=";
+                    break;
+                case StatisticCategories.Universal:
+                    categoryString = "U_=";
+                    break;
+                default:
+                    throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            }
+            if (value == null)
+                throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
+            categoryString += value.ToString();
+            UpdateStatistics(categoryString);
+        }
+
+        #endregion
+    }
+}
