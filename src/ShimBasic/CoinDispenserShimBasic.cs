@@ -85,10 +85,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                case StatisticCategories.All:
                     temp = "";
                     break;            
-               case StatisticCategories.Manageable:
+               case StatisticCategories.Manufacturer:
                     temp = "M_";
                     break;            
-               case StatisticCategories.Updatable:
+               case StatisticCategories.Universal:
                     temp = "U_";
                     break;        
                default:       
@@ -163,10 +163,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                case StatisticCategories.All:
                     temp = "";
                     break;            
-               case StatisticCategories.Manageable:
+               case StatisticCategories.Manufacturer:
                     temp = "M_";
                     break;            
-               case StatisticCategories.Updatable:
+               case StatisticCategories.Universal:
                     temp = "U_";
                     break;        
                default:       
@@ -268,10 +268,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 case StatisticCategories.All:
                     temp = "=";
                     break;
-                case StatisticCategories.Manageable:
+                case StatisticCategories.Manufacturer:
                     temp = "M_=";
                     break;
-                case StatisticCategories.Updatable:
+                case StatisticCategories.Universal:
                     temp = "U_=";
                     break;
                 default:
@@ -335,8 +335,8 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                                 string [] strDetails = strNominals[j].Split( new char[] {':'});
                                 if ( strDetails.Length == 2 )     // assume no more than 2
                                 {
-                                    CashCount cashCount = new CashCount( (i == 0) ? CashCountType.Coins : 
-                                                                                    CashCountType.Bills,
+                                    CashCount cashCount = new CashCount( (i == 0) ? CashCountType.Coin : 
+                                                                                    CashCountType.Bill,
                                                                          Int32.Parse( strDetails[0] ),
                                                                          Int32.Parse( strDetails[1] ) );
                                     tmpCashCounts.Add( cashCount );
@@ -372,7 +372,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
             {
                cashCount = e.Current;
 
-               if ( cashCount.Type == CashCountType.Coins )
+               if ( cashCount.Type == CashCountType.Coin )
                {
                    // Format is 4:10,3:20,2:20,1:10
                    if( cashCountsCoins.Length > 0 )
@@ -383,7 +383,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                    cashCountsCoins += ":";
                    cashCountsCoins += cashCount.Count.ToString();
                }
-               else if ( cashCount.Type == CashCountType.Bills )
+               else if ( cashCount.Type == CashCountType.Bill )
                {
                    // Format is 4:10,3:20,2:20,1:10
                    if( cashCountsBills.Length > 0 )

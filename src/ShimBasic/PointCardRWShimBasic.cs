@@ -79,10 +79,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                case StatisticCategories.All:
                     temp = "";
                     break;            
-               case StatisticCategories.Manageable:
+               case StatisticCategories.Manufacturer:
                     temp = "M_";
                     break;            
-               case StatisticCategories.Updatable:
+               case StatisticCategories.Universal:
                     temp = "U_";
                     break;        
                default:       
@@ -157,10 +157,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 case StatisticCategories.All:
                     temp = "";
                     break;
-                case StatisticCategories.Manageable:
+                case StatisticCategories.Manufacturer:
                     temp = "M_";
                     break;
-                case StatisticCategories.Updatable:
+                case StatisticCategories.Universal:
                     temp = "U_";
                     break;
                 default:
@@ -262,10 +262,10 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 case StatisticCategories.All:
                     temp = "=";
                     break;
-                case StatisticCategories.Manageable:
+                case StatisticCategories.Manufacturer:
                     temp = "M_=";
                     break;
-                case StatisticCategories.Updatable:
+                case StatisticCategories.Universal:
                     temp = "U_=";
                     break;
                 default:

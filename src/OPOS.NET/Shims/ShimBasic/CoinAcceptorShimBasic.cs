@@ -6,7 +6,7 @@ using Microsoft.PointOfService.BasicServiceObjects;
 
 namespace Opos.PointOfService.BasicShimServiceObjects
 {
-    public abstract partial class CoinAcceptorShimBasicShimBasic : CoinAcceptorBasic
+    public abstract partial class CoinAcceptorShimBasic : CoinAcceptorBasic
     {
         protected abstract void DirectIO(int command, ref int data, ref object obj);
         protected abstract void ReadCashCounts(ref string cashCounts, ref bool discrepancy);
@@ -25,6 +25,16 @@ namespace Opos.PointOfService.BasicShimServiceObjects
             int result = 0;
             CompareFirmwareVersion(firmwareFileName, ref result);
             return (CompareFirmwareResult)result;
+        }
+
+        /// <summary>
+        /// Compares firmware version; a service object overrides this to set the result.
+        /// </summary>
+        protected virtual void CompareFirmwareVersion(string firmwareFileName, ref int result)
+        {
+            VerifyState(true, true);
+            if (!CapCompareFirmwareVersion)
+                throw new PosControlException("The device does not support the requested functionality.", ErrorCode.Illegal);
         }
 
         /// <summary>

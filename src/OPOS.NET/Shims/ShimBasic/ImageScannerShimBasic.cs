@@ -23,6 +23,16 @@ namespace Opos.PointOfService.BasicShimServiceObjects
         }
 
         /// <summary>
+        /// Compares firmware version; a service object overrides this to set the result.
+        /// </summary>
+        protected virtual void CompareFirmwareVersion(string firmwareFileName, ref int result)
+        {
+            VerifyState(true, true);
+            if (!CapCompareFirmwareVersion)
+                throw new PosControlException("The device does not support the requested functionality.", ErrorCode.Illegal);
+        }
+
+        /// <summary>
         /// Invokes and retrieves specific information or processing methods.
         /// </summary>
         public override sealed DirectIOData DirectIO(int command, int data, object obj)
