@@ -129,7 +129,8 @@ namespace Opos.PointOfService.BasicShimServiceObjects.Tests
                 new CashCount(CashCountType.Bill, 100, 2),
                 new CashCount(CashCountType.Coin, 25, 4),
             });
-            Assert.Equal(new[] { "10:5,25:4;100:2" }, device.Handed);
+            AdjustCashCounts(so, new[] { new CashCount(CashCountType.Bill, 100, 2) });
+            Assert.Equal(new[] { "10:5,25:4;100:2", ";100:2" }, device.Handed);
             AssertError(ErrorCode.Illegal, () => AdjustCashCounts(so, null));
         }
 

@@ -395,7 +395,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                    cashCountsBills += cashCount.Count.ToString();
                }
             }
-            if ( cashCountsCoins.Length > 0 && cashCountsBills.Length > 0 )
+            if ( cashCountsBills.Length > 0 )
             {
                 cashCountsBills = ";" + cashCountsBills;
             }

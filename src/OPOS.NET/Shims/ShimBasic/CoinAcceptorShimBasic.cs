@@ -357,7 +357,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                     slipCoin += ccount.Count.ToString();
                 }
             }
-            if (cashCoin.Length != 0 && slipCoin.Length != 0)
+            if (slipCoin.Length != 0)
                 slipCoin = ";" + slipCoin;
             AdjustCashCounts(cashCoin + slipCoin);
         }
