@@ -77,12 +77,12 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                     }
                 }
             }
-            CashCount[] cs = new CashCount[cashCountsList.Count];
+            CashCount[] cashCountArray = new CashCount[cashCountsList.Count];
             for (int ct = 0; ct < cashCountsList.Count; ct++)
             {
-                cs[ct] = (CashCount)cashCountsList[ct];
+                cashCountArray[ct] = (CashCount)cashCountsList[ct];
             }
-            return new CashCounts(cs, discrepancy);
+            return new CashCounts(cashCountArray, discrepancy);
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             System.Collections.Generic.IEnumerator<CashCount> ct = CashCounts.GetEnumerator();
             string cashCoin = "";
-            string slipCoin = "";
+            string cashBill = "";
             CashCount ccount = new CashCount();
             while (ct.MoveNext())
             {
@@ -350,16 +350,16 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 }
                 else if (ccount.Type == CashCountType.Bill)
                 {
-                    if (slipCoin.Length != 0)
-                        slipCoin += ",";
-                    slipCoin += ccount.NominalValue.ToString();
-                    slipCoin += ":";
-                    slipCoin += ccount.Count.ToString();
+                    if (cashBill.Length != 0)
+                        cashBill += ",";
+                    cashBill += ccount.NominalValue.ToString();
+                    cashBill += ":";
+                    cashBill += ccount.Count.ToString();
                 }
             }
-            if (slipCoin.Length != 0)
-                slipCoin = ";" + slipCoin;
-            AdjustCashCounts(cashCoin + slipCoin);
+            if (cashBill.Length != 0)
+                cashBill = ";" + cashBill;
+            AdjustCashCounts(cashCoin + cashBill);
         }
 
         #endregion
