@@ -112,8 +112,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             }
 
-            string temp = "";
-            temp = string.Join(",", statistics);
+            string temp = string.Join(",", statistics);
             ResetStatistics(temp);
         }
 
@@ -186,8 +185,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             }
 
-            string temp = "";
-            temp = string.Join(",", statistics);
+            string temp = string.Join(",", statistics);
             RetrieveStatistics(ref temp);
             return temp;
         }
@@ -229,7 +227,6 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             }
 
-            string temp = "";
             string[] statArray = new string[statistics.Length];
             int index = 0;
             foreach (Microsoft.PointOfService.Statistic stat in statistics)
@@ -240,7 +237,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 }
                 statArray[index++] = stat.Name + "=" + stat.Value.ToString();
             }
-            temp = string.Join(",", statArray);
+            string temp = string.Join(",", statArray);
             UpdateStatistics(temp);
         }
 

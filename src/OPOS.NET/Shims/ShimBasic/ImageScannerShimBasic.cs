@@ -119,8 +119,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             if (System.Array.IndexOf<string>(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            string statisticString = "";
-            statisticString = string.Join(",", statistics);
+            string statisticString = string.Join(",", statistics);
             ResetStatistics(statisticString);
         }
 
@@ -196,8 +195,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             if (System.Array.IndexOf<string>(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            string statisticString = "";
-            statisticString = string.Join(",", statistics);
+            string statisticString = string.Join(",", statistics);
             RetrieveStatistics(ref statisticString);
             return statisticString;
         }
@@ -235,7 +233,6 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
             if (statistics == null || statistics.Length == 0)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            string statisticsString = "";
             string[] statisticArray = new string[statistics.Length];
             int i = 0;
             foreach (Statistic statistic in statistics)
@@ -244,7 +241,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                     throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
                 statisticArray[i++] = statistic.Name + "=" + statistic.Value.ToString();
             }
-            statisticsString = string.Join(",", statisticArray);
+            string statisticsString = string.Join(",", statisticArray);
             UpdateStatistics(statisticsString);
         }
 
