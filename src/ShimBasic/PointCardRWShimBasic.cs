@@ -210,7 +210,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
             UpdateStatistics(temp);
         }
 
-        public sealed override void UpdateStatistics(Microsoft.PointOfService.Statistic[] statistics)
+        public sealed override void UpdateStatistics(Statistic[] statistics)
         {
             VerifyState(true, true);
             if (!CapStatisticsReporting)
@@ -229,7 +229,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
 
             string[] statArray = new string[statistics.Length];
             int index = 0;
-            foreach (Microsoft.PointOfService.Statistic stat in statistics)
+            foreach (Statistic stat in statistics)
             {
                 if (stat == null || stat.Name == null || stat.Value == null)
                 {

@@ -161,7 +161,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
             if (statistics == null || statistics.Length == 0)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            if (System.Array.IndexOf<string>(statistics, null) != -1)
+            if (Array.IndexOf(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             string statisticString = string.Join(",", statistics);
             ResetStatistics(statisticString);
@@ -237,7 +237,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
             if (statistics == null || statistics.Length == 0)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            if (System.Array.IndexOf<string>(statistics, null) != -1)
+            if (Array.IndexOf(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             string statisticString = string.Join(",", statistics);
             RetrieveStatistics(ref statisticString);
@@ -330,7 +330,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
             VerifyState(true, true);
             if (CashCounts == null)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            System.Collections.Generic.IEnumerator<CashCount> ct = CashCounts.GetEnumerator();
+            IEnumerator<CashCount> ct = CashCounts.GetEnumerator();
             string cashCoin = "";
             string cashBill = "";
             CashCount ccount = new CashCount();

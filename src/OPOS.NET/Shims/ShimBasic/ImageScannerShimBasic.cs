@@ -117,7 +117,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("The device does not support updating statistics.", ErrorCode.Illegal);
             if (statistics == null || statistics.Length == 0)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            if (System.Array.IndexOf<string>(statistics, null) != -1)
+            if (System.Array.IndexOf(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             string statisticString = string.Join(",", statistics);
             ResetStatistics(statisticString);
@@ -193,7 +193,7 @@ namespace Opos.PointOfService.BasicShimServiceObjects
                 throw new PosControlException("The device does not support statistics.", ErrorCode.Illegal);
             if (statistics == null || statistics.Length == 0)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
-            if (System.Array.IndexOf<string>(statistics, null) != -1)
+            if (System.Array.IndexOf(statistics, null) != -1)
                 throw new PosControlException("An invalid parameter value was specified.", ErrorCode.Illegal);
             string statisticString = string.Join(",", statistics);
             RetrieveStatistics(ref statisticString);
